@@ -538,10 +538,8 @@ public partial class AGP
 	// Get value from a string of data
 	string getstr(ref string s, string delim) {
 		string getstr;
-		// A delimiter found at position 0 is treated as not found, so the whole string is returned
-		// and s is emptied.
 		int intCommaPos = s.IndexOf(delim);
-		if (intCommaPos > 0) {
+		if (intCommaPos >= 0) {
 			getstr = s.Substring(0, intCommaPos);
 			s = s.Substring(intCommaPos + delim.Length);
 		} else {
@@ -714,8 +712,6 @@ public partial class AGP
 	public bool DeleteLocale(string localeId) {
 		if (string.IsNullOrEmpty(localeId))
 			return false;
-		// The lookup here is case-insensitive, while SaveLocale matches the id exactly, so a save
-		// that differs only in case adds a second locale.
 		var locale = Project.Locales.Find(p => p.Id.ToLowerInvariant() == localeId.ToLowerInvariant());
 		if (locale != null) {
 			return Project.Locales.Remove(locale);
@@ -744,7 +740,7 @@ public partial class AGP
 			return false;
 		try {
 			JObject obj = JObject.Parse(json);
-			var locale = Project.Locales.Find(p => p.Id == localeId);
+			var locale = Project.Locales.Find(p => p.Id.ToLowerInvariant() == localeId.ToLowerInvariant());
 			if (locale == null) {
 				locale = new AGPLocale();
 				locale.Id = localeId;

@@ -286,11 +286,11 @@ namespace EW
         public event EventHandler CloseDialogHandler = null;
         int phWnd = 0;
 
-        static ewUtils.Send m_send = (ewUtils.Send)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("41669A64-5DB0-4C45-89D8-1A2506C6FD5C")));
+        static ewUtils.Send m_send = new ewUtils.Send();
         Ookii.Dialogs.WinForms.TaskDialog tdlg = new Ookii.Dialogs.WinForms.TaskDialog();
         WaitForm form = null;
         Splasher splasher = null;
-        static ewUtils.Progress m_progress = (ewUtils.Progress)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("FF2FB36B-A4F8-4D6D-AB1A-CCFB7AE86076")));
+        static ewUtils.Progress m_progress = new ewUtils.Progress();
         int m_val = 0;
         DateTime m_LastRefreshTime;
         int waitIntervalForSet = 5;
