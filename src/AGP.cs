@@ -380,10 +380,9 @@ public partial class AGP
 			object o1 = GetCondExpr(item2.Left, currentTable, currentField, ext);
 			object o2 = GetCondExpr(item2.Right, currentTable, currentField, ext);
 			// Esprima reads numeric literals as double, so an int property compared with a literal
-			// is brought to the property's type first; for example an int 3 against 3.0 becomes 3
-			// == 3.
+			// is brought to double first; for example an int 3 against 3.0 becomes 3.0 == 3.0.
 			if (o1 is int && o2 is double)
-				o2 = Convert.ToInt32(o2);
+				o1 = Convert.ToDouble(o1);
 			else if (o1 is double && o2 is int)
 				o2 = Convert.ToDouble(o2);
 			if (o1 == null && o2 == null) { // Equal
@@ -393,9 +392,8 @@ public partial class AGP
 				return false;
 			}
 			// Operands of different runtime types are never equal here, so a string "1" compared
-			// with the number 1 yields false. Ordering operators convert both sides to Int32, so
-			// 2.5 < 2.9 compares 2 < 2 and is false; a conversion failure makes the comparison
-			// true.
+			// with the number 1 yields false. Ordering operators convert both sides to double; a
+			// conversion failure makes the comparison true.
 			if (o1.GetType() == o2.GetType()) {
 				try {
 					switch (item2.Operator) {
@@ -404,13 +402,13 @@ public partial class AGP
 						case BinaryOperator.NotEqual:
 							return Convert.ToString(o1) != Convert.ToString(o2);
 						case BinaryOperator.Less:
-							return Convert.ToInt32(o1) < Convert.ToInt32(o2);
+							return Convert.ToDouble(o1) < Convert.ToDouble(o2);
 						case BinaryOperator.LessOrEqual:
-							return Convert.ToInt32(o1) <= Convert.ToInt32(o2);
+							return Convert.ToDouble(o1) <= Convert.ToDouble(o2);
 						case BinaryOperator.Greater:
-							return Convert.ToInt32(o1) > Convert.ToInt32(o2);
+							return Convert.ToDouble(o1) > Convert.ToDouble(o2);
 						case BinaryOperator.GreaterOrEqual:
-							return Convert.ToInt32(o1) >= Convert.ToInt32(o2);
+							return Convert.ToDouble(o1) >= Convert.ToDouble(o2);
 					}
 				} catch {
 					return true;

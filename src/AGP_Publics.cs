@@ -311,28 +311,29 @@ namespace EW
         }
         internal string ExecuteCommand(string sCmd, string sDir)
         {
-            Process process = new Process();
+            using (Process process = new Process())
+            {
+                // The command is split on spaces with no quote handling, so a path or argument with
+                // spaces is broken into pieces; an empty or all-space command makes args[0] throw.
+                string[] args = sCmd.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-            // The command is split on spaces with no quote handling, so a path or argument with
-            // spaces is broken into pieces; an empty or all-space command makes args[0] throw.
-            string[] args = sCmd.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                process.StartInfo.FileName = args[0];
+                process.StartInfo.Arguments = string.Join(" ", args.Skip(1).ToArray());
 
-            process.StartInfo.FileName = args[0];
-            process.StartInfo.Arguments = string.Join(" ", args.Skip(1).ToArray());
-
-            // Standard input is redirected but never written to, and only standard output is read;
-            // a child that waits for input, or writes a lot to its error stream, is not serviced
-            // here.
-            process.StartInfo.RedirectStandardInput = true;
-            process.StartInfo.RedirectStandardOutput = true;
-            process.StartInfo.CreateNoWindow = true;
-            process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = sDir;
-            process.Start();
-            // Read the output
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output;
+                // Standard input is redirected and closed at once, so a child that reads it gets
+                // its end; only standard output is read.
+                process.StartInfo.RedirectStandardInput = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.WorkingDirectory = sDir;
+                process.Start();
+                process.StandardInput.Close();
+                // Read the output
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
         internal void DispStatus(string msg)
         {

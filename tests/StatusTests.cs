@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -78,6 +79,9 @@ namespace EW.Tests
         {
             var status = new AGPStatus();
             Assert.Equal("hello world\n", status.ExecuteCommand("echo hello world", Path.GetTempPath()));
+            var reading = Task.Run(() => status.ExecuteCommand("cat", Path.GetTempPath()));
+            Assert.True(reading.Wait(10000), "a command that reads standard input must get its end");
+            Assert.Equal("", reading.Result);
             Assert.Matches("^\\{[0-9A-F]{8}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{12}\\}$", status.GetGUID());
         }
     }
