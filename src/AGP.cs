@@ -12,7 +12,6 @@ using AspNetMaker2020.Properties;
 using Esprima.Ast;
 using Esprima;
 using System.Data.SqlTypes;
-using Enumerable = System.Linq.Enumerable;
 using AspNetMaker2020.ThirdParty;
 
 namespace EW
@@ -26,7 +25,7 @@ public partial class AGP
 		var sc = StringComparison.CurrentCulture;
 		// Tables with TblGen false sort first, so tables that are not generated claim their names
 		// first and generated tables are the ones renamed.
-		var tbls = Enumerable.ToList(Enumerable.OrderBy(Project.DB._Tables.FindAll(x => x.TblLoaded && (x.TblReportType != "custom" || x.IncludeFiles)), y => (y.TblGen ? 1 : 0)));
+		var tbls = Project.DB._Tables.FindAll(x => x.TblLoaded && (x.TblReportType != "custom" || x.IncludeFiles)).OrderBy(y => y.TblGen ? 1 : 0).ToList();
 		int i = 0;
 		string sTblVar = string.Empty;
 		string sCaption = string.Empty;
@@ -41,14 +40,14 @@ public partial class AGP
 			// with the same name prefixed by "_", or when both give the same PascalCase class
 			// name, all compared ignoring case. For example, "orders" clashing with "Orders" tries
 			// "orders2", then "orders3", and so on.
-			var dt1 = tbls.Find(x => x.TblName != Tbl.TblName && (sTblVar.Equals(x.TblVar, sci) || sTblVar.Equals(Project.DB.DBVar, sci) || ("_" + sTblVar).Equals(x.TblVar, sci) || sClassName.Equals(common.ToPascalCase(x.TblVar), sci)));
-			while (dt1 != null)
+			var clash = tbls.Find(x => x.TblName != Tbl.TblName && (sTblVar.Equals(x.TblVar, sci) || sTblVar.Equals(Project.DB.DBVar, sci) || ("_" + sTblVar).Equals(x.TblVar, sci) || sClassName.Equals(common.ToPascalCase(x.TblVar), sci)));
+			while (clash != null)
 			{
 				i++;
 				sTblVar = Tbl.TblVar + i;
 				sCaption = Tbl.TblCaption + " " + i;
 				sClassName = common.ToPascalCase(sTblVar);
-				dt1 = tbls.Find(x => x.TblName != Tbl.TblName && (sTblVar.Equals(x.TblVar, sci) || sTblVar.Equals(Project.DB.DBVar, sci) || ("_" + sTblVar).Equals(x.TblVar, sci) || sClassName.Equals(common.ToPascalCase(x.TblVar), sci)));
+				clash = tbls.Find(x => x.TblName != Tbl.TblName && (sTblVar.Equals(x.TblVar, sci) || sTblVar.Equals(Project.DB.DBVar, sci) || ("_" + sTblVar).Equals(x.TblVar, sci) || sClassName.Equals(common.ToPascalCase(x.TblVar), sci)));
 			}
 			if (sTblVar != Tbl.TblVar)
 			{
@@ -72,8 +71,8 @@ public partial class AGP
 			}
 			foreach (var id in viewIds)
 			{
-				tbls = Project.DB._Tables.FindAll(x => x.TblGen && x.TblVar.EndsWith(id, sci)).ToList();
-				var tbls2 = Project.DB._Tables.FindAll(x => x.TblLoaded).ToList();
+				tbls = Project.DB._Tables.FindAll(x => x.TblGen && x.TblVar.EndsWith(id, sci));
+				var tbls2 = Project.DB._Tables.FindAll(x => x.TblLoaded);
 				foreach (var Tbl in tbls)
 				{
 					i = 1;
@@ -82,13 +81,13 @@ public partial class AGP
 					// Here a generated table clashes when its class name equals another loaded
 					// table's class name followed by the view control id's class name. For
 					// example, "OrdersList" against table "orders" with id "list".
-					var dt1 = tbls2.Find(x => x.TblName != Tbl.TblName && sClassName.Equals(common.ToPascalCase(x.TblVar) + common.ToPascalCase(id), sci));
-					while (dt1 != null)
+					var clash = tbls2.Find(x => x.TblName != Tbl.TblName && sClassName.Equals(common.ToPascalCase(x.TblVar) + common.ToPascalCase(id), sci));
+					while (clash != null)
 					{
 						i++;
 						sTblVar = Tbl.TblVar + i;
 						sClassName = common.ToPascalCase(sTblVar);
-						dt1 = tbls2.Find(x => x.TblName != Tbl.TblName && sClassName.Equals(common.ToPascalCase(x.TblVar) + common.ToPascalCase(id), sci));
+						clash = tbls2.Find(x => x.TblName != Tbl.TblName && sClassName.Equals(common.ToPascalCase(x.TblVar) + common.ToPascalCase(id), sci));
 					}
 					if (sTblVar != Tbl.TblVar)
 						Tbl.TblVar = sTblVar;
@@ -96,7 +95,7 @@ public partial class AGP
 			}
 		}
 		string wrkvar = "";
-		var sWrkVs = Enumerable.ToList(Enumerable.Select(Project.DB._Tables.FindAll(x => x.TblLoaded && x.TblGen), x => x.TblVar));
+		var sWrkVs = Project.DB._Tables.FindAll(x => x.TblLoaded && x.TblGen).Select(x => x.TblVar).ToList();
 		var sExVs = new List<string>();
 		foreach (AGPTable Tbl in Project.DB._Tables)
 		{
@@ -145,53 +144,47 @@ public partial class AGP
 				//ensures that the variable name does not equal to other variable names in a table
 				foreach (AGPChart Chart in Tbl._Charts)
 				{
-					string c = Chart.ChartVar;
-					wrkvar = c;
+					wrkvar = Chart.ChartVar;
 					i = 1;
 					// Chart variables are compared case-sensitively against this table's reserved
 					// names, the chart names already placed, and every generated table variable.
 					while (sExVs.Exists(v => v.Equals(wrkvar, sc)) || sWrkVs.Exists(v => v.Equals(wrkvar, sc)))
 					{
 						i++;
-						c = Chart.ChartVar + i;
-						wrkvar = c;
+						wrkvar = Chart.ChartVar + i;
 					}
-					if (c != Chart.ChartVar)
-						Chart.ChartVar = c;
+					if (wrkvar != Chart.ChartVar)
+						Chart.ChartVar = wrkvar;
 
 					// add to external variable list
-					wrkvar = Chart.ChartVar;
-					sExVs.Add(wrkvar);
+					sExVs.Add(Chart.ChartVar);
 				}
 				foreach (AGPField Fld in Tbl._Fields)
 				{
-					string c = Fld.FldParm;
-					wrkvar = c;
+					wrkvar = Fld.FldParm;
 					i = 1;
 					while (sExVs.Exists(v => v.Equals(wrkvar, sc)) || sWrkVs.Exists(v => v.Equals(wrkvar, sc)))
 					{
 						i++;
-						c = Fld.FldParm + i;
-						wrkvar = c;
+						wrkvar = Fld.FldParm + i;
 					}
-					if (c != Fld.FldParm)
-						Fld.FldVar = "x_" + c;
+					if (wrkvar != Fld.FldParm)
+						Fld.FldVar = "x_" + wrkvar;
 
 					// add to external variable list
-					wrkvar = Fld.FldParm;
-					sExVs.Add(wrkvar);
+					sExVs.Add(Fld.FldParm);
 				}
 			}
 		}
 	}
 
 	private string AddSysGenUnits(string units, string id) {
-		List<string> list = Enumerable.ToList(Convert.ToString(units).Split(','));
+		List<string> list = units.Split(',').ToList();
 		if (!list.Contains(id))
 			list.Add(id);
-		// Empty entries, from a null or empty units string or from doubled commas, are dropped,
+		// Empty entries, from an empty units string or from doubled commas, are dropped,
 		// and duplicates are removed. For example, ",a,,a" with id "b" becomes "a,b".
-		list = Enumerable.ToList(Enumerable.Distinct(Enumerable.Where(list, s => !string.IsNullOrEmpty(s))));
+		list = list.Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList();
 		return String.Join(",", list);
 	}
 
@@ -291,8 +284,7 @@ public partial class AGP
 			// Nothing is copied when the database path is a UNC share or an absolute drive path.
 			if (!upPath.StartsWith(@"\\") && upPath.IndexOf(@":") < 0) {
 				common.ForceFolder(destFolder);
-				bool fo = false;
-				bool cf = false;
+				bool copyFile = false;
 				if (!string.IsNullOrEmpty(destFolder) && Directory.Exists(destFolder)) {
 					if (Path.GetFullPath(dbFile) != Path.GetFullPath(destPath)) {
 						string DBID = DBObj.DBID;
@@ -307,15 +299,15 @@ public partial class AGP
 							Project.ControlList.Item(DBID).ItemHasHeaderFooter = false;
 						} else {
 							if (Project.ControlList.ItemExist(DBID))
-								cf = Project.ControlList.Item(DBID).ItemGen;
-							if (cf) {
+								copyFile = Project.ControlList.Item(DBID).ItemGen;
+							if (copyFile) {
 								UpdateProgress();
 							}
 						}
 					}
 				}
 				try {
-					if (cf && !fo && !testrun) {
+					if (copyFile && !testrun) {
 						System.IO.File.Copy(dbFile, destPath, true);
 						// An attached .mdf file is copied together with its log file; the name is
 						// formed by replacing ".mdf" with "_log.ldf".
@@ -440,15 +432,11 @@ public partial class AGP
 					} else { // Look in project properties
 						AGPProject.AGProperty p = Project.Properties.Find(x => x.Id == prp);
 						if (p != null) {
-							pv = p.Value;
-							string type = p.Type;
-							pv = common.cData(pv, type, forScript: true);
+							pv = common.cData(p.Value, p.Type, forScript: true);
 						} else if (ext != null) {
 							AGPExtension.AGExtProperty p2 = ext.PROJ?.Properties.Find(x => x.Id == prp);
 							if (p2 != null) {
-								pv = p2.Value;
-								string type = p2.Type;
-								pv = common.cData(pv, type, forScript: true);
+								pv = common.cData(p2.Value, p2.Type, forScript: true);
 							}
 						}
 					}
@@ -461,9 +449,7 @@ public partial class AGP
 						if (ext != null) {
 							AGPExtension.AGExtProperty p = ext.PROJ?.DB?.Properties.Find(x => x.Id == prp);
 							if (p != null) {
-								pv = p.Value;
-								string type = p.Type;
-								pv = common.cData(pv, type, forScript: true);
+								pv = common.cData(p.Value, p.Type, forScript: true);
 							}
 						}
 					}
@@ -479,9 +465,7 @@ public partial class AGP
 					else if (ext != null) {
 						AGPExtension.AGExtProperty p = ext.PROJ?.DB?.TableItem(tbl.TblName)?.Properties.Find(x => x.Id == prp);
 						if (p != null) {
-							pv = p.Value;
-							string type = p.Type;
-							pv = common.cData(pv, type, forScript: true);
+							pv = common.cData(p.Value, p.Type, forScript: true);
 						}
 					}
 					break;
@@ -494,9 +478,7 @@ public partial class AGP
 					} else if (ext != null) {
 						AGPExtension.AGExtProperty p = ext.PROJ?.DB?.TableItem(tbl2.TblName)?.FieldItem(fld.FldName)?.Properties.Find(x => x.Id == prp);
 						if (p != null) {
-							pv = p.Value;
-							string type = p.Type;
-							pv = common.cData(pv, type, forScript: true);
+							pv = common.cData(p.Value, p.Type, forScript: true);
 						}
 					}
 					break;
@@ -525,26 +507,25 @@ public partial class AGP
 	}
 
 	void CreateOutputFolders() {
-		string destFolder = string.Empty;
 		for(int i = 1; i <= Project.ControlCount; i++) {
 			var c = Project.ControlItem(i);
 			if (c.CtrlType.ToLowerInvariant() == "folder" && !string.IsNullOrEmpty(c.CtrlOFolder) && c.CtrlOFolder != "_security" && !c.CtrlOFolderJson.Contains("{"))
-				destFolder = OutDSN(c.CtrlOFolder, testrun: false);
+				OutDSN(c.CtrlOFolder, testrun: false);
 		}
 	}
 
 	// Get value from a string of data
 	string getstr(ref string s, string delim) {
-		string getstr;
+		string result;
 		int intCommaPos = s.IndexOf(delim);
 		if (intCommaPos >= 0) {
-			getstr = s.Substring(0, intCommaPos);
+			result = s.Substring(0, intCommaPos);
 			s = s.Substring(intCommaPos + delim.Length);
 		} else {
-			getstr = s;
+			result = s;
 			s = "";
 		}
-		return getstr;
+		return result;
 	}
 
 	// Get folder by id
@@ -684,16 +665,13 @@ public partial class AGP
 		if (!string.IsNullOrEmpty(langfile)) {
 			string[] langs = langfile.Split(new char[]{','});
 			for (int i = 0; i < langs.Length; i++) {
-				string lf = langs[i];
-				fromPath = AGPVars.doublequote(lf);
-				string filelang = fromPath;
-				string arrLang = Project.Language.GetFileId(filelang);
-				string id = arrLang;
+				string filelang = AGPVars.doublequote(langs[i]);
+				string id = Project.Language.GetFileId(filelang);
 				// Each language file is returned by AGPVars.doublequote before it is used as the
 				// file name, the control id suffix and the id lookup. Each file adds up to two
 				// items to the returned count, one for the language file and one for the locale
 				// file.
-				if (CreateLangFile("@lang_" + filelang, "Creating language file " + filelang + "...", "Create language file", AGPVars.LanguageFolder + "\\" + fromPath, destDir, filelang, testrun, Project.MultiLanguage))
+				if (CreateLangFile("@lang_" + filelang, "Creating language file " + filelang + "...", "Create language file", AGPVars.LanguageFolder + "\\" + filelang, destDir, filelang, testrun, Project.MultiLanguage))
 					retval++;
 				if (CreateLocaleFile(id, testrun))
 					retval++;
