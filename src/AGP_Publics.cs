@@ -394,18 +394,18 @@ namespace EW
             tdlg.Content = e.Message;
             // Buttons come as a comma-separated list such as "Yes,No,Cancel"; the labels are not
             // trimmed, so a space after a comma stays in the label.
-            List<string> l = e.Buttons.Split(new[] { ',' }).ToList();
+            List<string> labels = e.Buttons.Split(new[] { ',' }).ToList();
             tdlg.Buttons.Clear();
-            foreach (string i in l)
+            foreach (string label in labels)
             {
                 Ookii.Dialogs.WinForms.TaskDialogButton b = new Ookii.Dialogs.WinForms.TaskDialogButton();
-                b.Text = i;
+                b.Text = label;
                 tdlg.Buttons.Add(b);
             }
             string txt = tdlg.ShowDialog().Text;
             // The button is found by its text, so with two identical labels the first index is
             // returned, and a text with no match gives -1.
-            e.Result = l.FindIndex(s => s == txt);
+            e.Result = labels.FindIndex(s => s == txt);
         }
         internal bool StatusIsCancelled()
         {
@@ -521,8 +521,7 @@ namespace EW
                 t._Fields.Any(f =>
                     {
                         // Check if field uses Google Maps JavaScript API
-                        string TmpFldViewTemplate = f.FldViewTemplate;
-                        if (string.IsNullOrEmpty(TmpFldViewTemplate)) // no template
+                        if (string.IsNullOrEmpty(f.FldViewTemplate)) // no template
                         {
                             return false;
                         }
@@ -531,7 +530,7 @@ namespace EW
                             // The template is parsed as a JSON object; a template that is not
                             // JSON, not an object, or has no "id" key throws and is caught below,
                             // so such fields count as not using maps.
-                            JObject objFldViewTemplateProps = (JObject)JsonConvert.DeserializeObject(TmpFldViewTemplate); // process as Json data
+                            JObject objFldViewTemplateProps = (JObject)JsonConvert.DeserializeObject(f.FldViewTemplate); // process as Json data
                             string ID = objFldViewTemplateProps["id"].Value<string>();
                             // The comparison ignores case, and a null "id" value gives false
                             // rather than throwing.
@@ -625,9 +624,9 @@ namespace EW
                 UseADOdb = !IsMySql;
             if (!UseADOdb)
             {
-                AGPProject.AGProperty proj = AGPVars.PROJ?.PropertyItem("UseADOdb");
-                if ( proj != null )
-                    UseADOdb = (bool)common.cData(proj.Value, proj.Type, true);
+                AGPProject.AGProperty prop = AGPVars.PROJ?.PropertyItem("UseADOdb");
+                if ( prop != null )
+                    UseADOdb = (bool)common.cData(prop.Value, prop.Type, true);
             }
             if (!UseADOdb && AGPVars.PROJ?.LinkDBs != null)
             {
